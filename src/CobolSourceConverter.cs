@@ -60,8 +60,8 @@ namespace cobtoc01
               // after that same header.
               if(sx.IndexOf("procedure ")>=0 && sx.IndexOf(" division")>=0) break;
 
-              // sx[1] is read without a length check, so an empty or one-character line before the
-              // procedure division throws here.
+              // A line too short to hold a ^ tag is passed over.
+              if(sx.Length<2) continue;
               if(sx[0]=='^' &&  sx[1]=='_')
               {
                     //^_PROGRAM_NAME_ value プログラム名のセット　中間言語チェックのためinc追加

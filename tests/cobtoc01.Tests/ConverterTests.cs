@@ -70,6 +70,16 @@ namespace cobtoc01.Tests
         }
 
         [Fact]
+        public void EmptyDataLineIsPassedOver()
+        {
+            const string tail = "^_ws_a 77|9(3)|0|0|+|0|0|3|0\nprocedure division\nmove 1 to ws_a\n";
+            Run("^+t2\n" + tail, out string plain);
+            Run("^+t2\n\n" + tail, out string php);
+            Assert.Contains("$ws_a=1;", php);
+            Assert.Equal(plain, php);
+        }
+
+        [Fact]
         public void EachStatementFormConverts()
         {
             Run("^+t4\n" + Items + "^_t 05|9(2)|0|3|g|3|0|2|0\n^/ix t\nprocedure division\n_p\nmove \"x~y\" to s\nmove zero to a b\nmove spaces to s\n"
