@@ -54,7 +54,7 @@ namespace cobtoc01
               if(sx[0]=='_')
               {
                   int p=Pa_idx-1;
-                  if(CobolSourceConverter.Hsection.Count>0 && Pa_kbn[p]==0) return;
+                  if((string)Hfunc[Para[p]]!=Para[p]) return;
                   string sx2="static void "+Para[p]+"()\r\n{\r\n";
                   if(CobolSourceConverter.Hout3ix==0)
                   {
