@@ -107,9 +107,7 @@ namespace cobtoc01
               {
                    if(sx==""){
                    }else{
-                   // Each line needs at least two characters before the second one is read; a
-                   // one-character procedure line throws here.
-                   if(sx[0]=='~' &&  sx[1]=='<') Cr_rn=1;
+                   if(sx.Length>1 && sx[0]=='~' &&  sx[1]=='<') Cr_rn=1;
                    Apro[Apro_ix++]= sx;
                    }
               }
@@ -128,12 +126,14 @@ namespace cobtoc01
                 {
                     sx2= Apro[i];
                     if(sx2=="") continue;
-                    if(sx2[0]=='~' &&  sx2[1]=='<')
+                    if(sx2.Length>1 && sx2[0]=='~' &&  sx2[1]=='<')
                     {
                         sx4="";
                         sx5="";
-                        k=0;
-                        for(int j=i+1;j<Apro_ix;j++)
+                        k=i;
+                        // A line that holds its own ">~", or that no later line closes, joins nothing.
+                        int end=sx2.IndexOf(">~")>=0 ? -1 : Array.FindIndex(Apro,i+1,Apro_ix-i-1,s=>s.IndexOf(">~")>=0);
+                        for(int j=i+1;j<=end;j++)
                         {
                           sx4=Apro[j];
                           if(sx4.IndexOf(">~")>=0)
@@ -155,8 +155,7 @@ namespace cobtoc01
                             sx2=sx2.Replace("~<","");
                             sx2=sx2.Replace(">~","");
                             Apro[i]=sx2;
-                            // Jumps past the absorbed lines; if no ">~" follows, k stays 0 and the
-                            // loop restarts from the top, where the blanked lines are skipped.
+                            // Jumps past the absorbed lines, if any.
                             i=k;
                             continue;
                     }
@@ -210,19 +209,19 @@ namespace cobtoc01
                                 if(Hsection.ContainsKey(sx))
                                 {
                                   Console.WriteLine("open_read_parse "+"節名すでにあります？ "+sx);
-                                  Environment.Exit(0);
+                                  Environment.Exit(1);
                                 }
                                 Hsection[sx]="";
                           }else{
                                   Console.WriteLine("open_read_parse "+"節、段落名？ "+sx);
-                                  Environment.Exit(0);
+                                  Environment.Exit(1);
                           }
                 }
                 // ----------------------------------------
                 if(Hparag.ContainsKey(sx))
                 {
                   Console.WriteLine("open_read_parse "+"節、段落名すでにあります？ "+sx);
-                  Environment.Exit(0);
+                  Environment.Exit(1);
                 }
                 // ----------------------------------------
                 Hparag[sx]="";
@@ -365,7 +364,7 @@ namespace cobtoc01
                                 flag=1;
                           }else{
                                   Console.WriteLine("proc_para "+"節、段落名？ "+sx);
-                                  Environment.Exit(0);
+                                  Environment.Exit(1);
                           }
                   }
                   CodeEmitter.if_depth(0,ref sx2,CodeEmitter.if_dep);
@@ -376,7 +375,7 @@ namespace cobtoc01
                       if(!Hsection.ContainsKey(sx))
                       {
                         Console.WriteLine("proc_para "+"節名ない？ "+sx);
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                       }
                       // Hsection and Hparag hold "" after the first pass and the output index
                       // after this one.
@@ -391,7 +390,7 @@ namespace cobtoc01
                   if(!Hparag.ContainsKey(sx))
                   {
                     Console.WriteLine("proc_para "+"節、段落名ない？ "+sx);
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                   }
                   Hparag[sx]=ix;
                   CodeEmitter.Para[CodeEmitter.Pa_idx]=sx;
@@ -655,6 +654,9 @@ namespace cobtoc01
                                       //
                                       //　添字の配列　sz1[total+1] に変換する
                                       array_set2(_Ocurs_set,ref wk_str3);   //末尾に　total+1　付き
+                                      // Only the subscript's commas become "][", turning "[1,2]" into
+                                      // PHP's "[1][2]" form; other commas on the line stay.
+                                      wk_str3=wk_str3.Replace(",","][");
 
                                       wk_str7=wk_str2+wk_str3+" "+wk_str4;
                                       break;
@@ -664,9 +666,6 @@ namespace cobtoc01
                 }
                 }while(brkt>=0);
 
-                // After the subscripts are rewritten, every remaining comma becomes "][", turning
-                // "[1,2]" into PHP's "[1][2]" form.
-                wk_str7=wk_str7.Replace(",","][");
                 sx=wk_str7;
              }
 
@@ -835,7 +834,7 @@ namespace cobtoc01
                  if(cnt<kuro)
                  {
                    Console.WriteLine("array_set2 ERR! 配列次元？ "+sx+" "+kuro+" "+cnt);
-                   Environment.Exit(0);
+                   Environment.Exit(1);
                  }
 
                  wk_str2=string.Join(" ",sz1);
@@ -991,7 +990,7 @@ namespace cobtoc01
              if(cnt!=kuro)
              {
                  Console.WriteLine("array_set2 配列次元？ ERR! "+wk_str+" "+kuro+" "+cnt);
-                 Environment.Exit(0);
+                 Environment.Exit(1);
              }
 
              wk_str=wk_str.Replace("[","[ ");
@@ -1113,7 +1112,7 @@ namespace cobtoc01
                   // A duplicate item name stops the whole run, because Hvar and Avar must stay
                   // one-to-one.
                   Console.WriteLine("perl_var_val Hvar ＶＡＲすでにあります。？ "+sx1);
-                  Environment.Exit(0);
+                  Environment.Exit(1);
               }
               Hvar[sx1]=sx2;  
               // Avar holds 1000 names and Apro holds 3000 lines; going past either throws
@@ -1137,7 +1136,7 @@ namespace cobtoc01
               if(Hvar.ContainsKey(sx1))
               {
                   Console.WriteLine("perl_index_var Hvar ＶＡＲすでにあります。？ "+sx1);
-                  Environment.Exit(0);
+                  Environment.Exit(1);
               }
               // Index variables get a fixed ten-field descriptor with "0" in field 5, so Hvarsh
               // reports them with _Ocurs_set "0" and array_chk2 never rewrites a subscript after
@@ -1161,7 +1160,7 @@ namespace cobtoc01
               if(Hascend.ContainsKey(sx1))
               {
                   Console.WriteLine("perl_ascend_var Hascend ＶＡＲすでにあります。？ "+sx1);
-                  Environment.Exit(0);
+                  Environment.Exit(1);
               }
               Hascend[sx1]= sz1[1];  
          }
@@ -1178,7 +1177,7 @@ namespace cobtoc01
               if(Hchild.ContainsKey(sx1))
               {
                   Console.WriteLine("perl_child_list Hchild ＶＡＲすでにあります。？ "+sx1);
-                  Environment.Exit(0);
+                  Environment.Exit(1);
               }
               Hchild[sx1]= sz1[1];  
          }
@@ -1492,7 +1491,7 @@ namespace cobtoc01
            if(Out_F=="file")
            {
                Console.WriteLine("Fread ERR! "+sx);
-               Environment.Exit(0);
+               Environment.Exit(1);
            }else if(Out_F=="mysql"){
 
            }else{
@@ -1504,7 +1503,7 @@ namespace cobtoc01
            if(Out_F=="file")
            {
                Console.WriteLine("Frewrite ERR! "+sx);
-               Environment.Exit(0);
+               Environment.Exit(1);
            }else if(Out_F=="mysql"){
 
            }else{

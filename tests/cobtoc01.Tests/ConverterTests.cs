@@ -82,13 +82,14 @@ namespace cobtoc01.Tests
         [Fact]
         public void EachStatementFormConverts()
         {
-            Run("^+t4\n" + Items + "^_t 05|9(2)|0|3|g|3|0|2|0\n^/ix t\nprocedure division\n_p\nmove \"x~y\" to s\nmove zero to a b\nmove spaces to s\n"
-                + "move t ( 2 ) to a\ncompute c = a + b\nadd 1 to a\nsubtract 2 from b\nmultiply 3 by c\ndivide 4 into c\n"
+            Run("^+t4\n" + Items + "^_t 05|9(2)|0|3|g|3|0|2|0\n^_m 05|9(2)|0|3:4|g|3:4|0|2|0\n^/ix t\nprocedure division\n_p\nmove \"x~y\" to s\nmove zero to a b\nmove spaces to s\n"
+                + "move t ( 2 ) to a\ncompute c = function max ( m ( 2 , 3 ) , b )\ncompute c = a + b\nadd 1 to a\nsubtract 2 from b\nmultiply 3 by c\ndivide 4 into c\n"
                 + "if a > 3 then\ndisplay \"a:\" a\nelse\ncontinue\nend-if\nperform _q\ngo to _q\nset ix to 1\nset ix up by 2\nset ix down by 1\n"
-                + "stop run\ngoback\nexit program\n_q\ndisplay s { 2 : 3 }\n", out string php);
-            InOrder(php, "$s=\"x y\";", "$a=0;", "$b=0;", "$s=\" \";", "$a=$t[1];", "$c=$a + $b;", "$a=intval($a+1);", "$b=intval($b-2);",
+                + "stop run\ngoback\nexit program\n_q\ndisplay s { 2 : 3 }\n~<move 1\nto a>~\n~<move 2 to b>~\n~\nmove 3 to a\n~<move 4 to b\nmove 5 to a\n", out string php);
+            InOrder(php, "$s=\"x y\";", "$a=0;", "$b=0;", "$s=\" \";", "$a=$t[1];", "$c=function max ( $m[1][2] , $b );", "$c=$a + $b;", "$a=intval($a+1);", "$b=intval($b-2);",
                 "$c=$c*3;", "$c=$c/4;", "if($a > 3){", "echo \"a:\",$a,PHP_EOL;", "}else{", "}", "_q();", "_q();", "return;",
-                "$ix=1;", "$ix=$ix+2;", "$ix=$ix-1;", "exit;", "exit;", "exit;", "function _q()", "echo substr($s,2-1,3),PHP_EOL;");
+                "$ix=1;", "$ix=$ix+2;", "$ix=$ix-1;", "exit;", "exit;", "exit;", "function _q()", "echo substr($s,2-1,3),PHP_EOL;",
+                "$a=1;", "$b=2;", "#", "$a=3;", "$b=4;", "$a=5;");
         }
 
         [Fact]
