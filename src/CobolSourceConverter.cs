@@ -501,12 +501,12 @@ namespace cobtoc01
              int j=1;
              int jj;
              int i=0;
-             int mm1=0;
+             int dot_cnt=0;
            
              //check sign
              int len=xx.Length-1;
-             int caro=0;
-             int plsmns=-1;
+             int m_flag=0;
+             int dot_ix=-1;
 
              sign=0;
    
@@ -525,7 +525,7 @@ namespace cobtoc01
              if(xx[len]=='m')
              {
                len=xx.Length-2; //'m'は最後にしてつける
-               caro=1;
+               m_flag=1;
                sign=sign+10; //コンパイルコードの'm'付きの制御の為
              }
                 
@@ -534,8 +534,8 @@ namespace cobtoc01
              for(i=jj;i<=len;i++)
              {
                if(xx[i]=='.'){
-                  plsmns=i;
-                  mm1++;
+                  dot_ix=i;
+                  dot_cnt++;
                }
                if(xx[i]=='.'){
                }else{
@@ -554,8 +554,8 @@ namespace cobtoc01
              {
                // Decimal places are counted only when exactly one '.' is present; "1.2.3" passes
                // the digit check but gets kes 0.
-               if(mm1==1 && jj<=plsmns && plsmns<=len){
-                 kes=len-plsmns; //小数点以下の桁数
+               if(dot_cnt==1 && jj<=dot_ix && dot_ix<=len){
+                 kes=len-dot_ix; //小数点以下の桁数
                }else{
                  kes=0;
                }
@@ -567,7 +567,7 @@ namespace cobtoc01
                }
    
                //cobol生単精度コンパイルコードの'm'識別
-               if(pic.IndexOf("v")<0 && caro==1)
+               if(pic.IndexOf("v")<0 && m_flag==1)
                {
                    xx=xx.Replace("m","");
                }
