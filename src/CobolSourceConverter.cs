@@ -266,38 +266,38 @@ namespace cobtoc01
                 if(sx.IndexOf("\"")>=0)
                 {
                   //------------------
-                  //be car
+                  //クォート内の数式チェック
                   //------------------
-                  int     bcar=0;//string flag
-                  int     bcar2=0;//数式含む
+                  int     in_quote=0;//string flag
+                  int     quote_arith=0;//数式含む
                   for(j=0;j<sx.Length;j++)
                   {
-                      if(bcar==0 && sx[j]=='"')
+                      if(in_quote==0 && sx[j]=='"')
                       {
-                            bcar=1;
+                            in_quote=1;
                             continue;
                       }
-                      if(bcar==1 && sx[j]=='"') 
+                      if(in_quote==1 && sx[j]=='"') 
                       {
-                            bcar=0;
+                            in_quote=0;
                             continue;
                       }
                       //string内
-                      if(bcar==1)
+                      if(in_quote==1)
                       {
                         //数式含むかチェック()+-,
                         if(sx[j]=='(' || sx[j]==')' || sx[j]==',' || sx[j]=='+' || sx[j]=='-')
                         {
-                          bcar2=1;
+                          quote_arith=1;
                           break;
                         }
                       }
                   }
 
                   //------------------
-                  //configの変換
+                  //添字の変換
                   //------------------
-                  if(bcar2==0)
+                  if(quote_arith==0)
                   {
                      array_chk2(ref sx);  //(0,b,3) (1,1) 配列の場合
                   }
