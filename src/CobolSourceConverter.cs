@@ -1515,11 +1515,9 @@ namespace cobtoc01
          {
              if(Out_F=="file")
              {
-                  int ix=Fwrite_f(kbn,kbn2,sx);
-                  return ix;
+                  return Fwrite_f(kbn,kbn2,sx);
              }else if(Out_F=="hash"){
-                  int ix=Fwrite_h(kbn,kbn2,sx);
-                  return ix;
+                  return Fwrite_h(kbn,kbn2,sx);
              }
              return 0;
          }
