@@ -1436,7 +1436,7 @@ namespace cobtoc01
                 //
                 if(fr==1 && sx[0]=='{')
                 {
-                   string wk_wk="";
+                   string wk_global="";
                    // Hashtable order is unspecified, so the order of names in a global line can
                    // change from run to run.
                    foreach(string key in gLvar.Keys)
@@ -1444,16 +1444,16 @@ namespace cobtoc01
                       sz3=key.Split('^');
                       if(sz3[0]==fname)
                       {
-                          if(wk_wk==""){
-                              wk_wk='$'+sz3[1];
+                          if(wk_global==""){
+                              wk_global='$'+sz3[1];
                           }else{
-                              wk_wk=wk_wk+",$"+sz3[1];
+                              wk_global=wk_global+",$"+sz3[1];
                           }
                       }
                    }
-                   if(wk_wk!="")
+                   if(wk_global!="")
                    {
-                      sx=sx+" global "+wk_wk+";";
+                      sx=sx+" global "+wk_global+";";
                    }
                 }
                 sw_work2.WriteLine(sx);
